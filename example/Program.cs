@@ -205,11 +205,10 @@ public static class Player
         game.dialoghi = new[]
         {
             Line(2, true, "Hello? Put me through to the doctor, please."),
-            Line(0, false, "One moment, I'm connecting you."),
-            Line(3, false, "Doctor's office, how can I help?", true),
-            Line(1, true, "Switchboard. Go ahead, caller."),
-            Line(3, true, "The station, quickly!"),
-            Line(0, false, "Putting you through.", true),
+            Line(3, false, "Doctor's office, how can I help?"),
+            Line(0, false, "You're connected, go ahead.", true),
+            Line(1, true, "Switchboard. Who do you want, caller?"),
+            Line(3, true, "The station, quickly!", true),
         };
     }
 }
