@@ -156,8 +156,8 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// Plays lines from currentDialogo onwards; a line with stop ends the conversation by
-    /// unplugging and switching off everything, and the loop then goes on to the next line, with
-    /// currentDialogo kept between calls.
+    /// unplugging and switching off everything, and ends the coroutine. currentDialogo is kept
+    /// between calls, so the next connected call goes on from the following line.
     /// </summary>
     IEnumerator StartDialogo()
     {
@@ -245,9 +245,9 @@ public class GameManager : MonoBehaviour
                 mainSprite.enabled = false;
                 testoNpc.text = "";
                 testoPlayer.text = "";
-                // mainSpriteR is not cleared here; the following line sets the portraits again
-                // anyway.
-                yield return new WaitForEndOfFrame();
+                mainSpriteR.sprite = null;
+                mainSpriteR.enabled = false;
+                yield break;
             }
         }
         yield return new WaitForEndOfFrame();

@@ -210,9 +210,10 @@ public class GameTests
         Assert.All(jacks, j => Assert.Equal(("spiaSpenta", -1), (Light(j), j.slotDest)));
         Assert.Equal(home, jacks.Select(j => j.transform.position));
         Assert.All(game.lSlots.Concat(game.rSlots), s => Assert.Equal("spiaSpenta", Light(s)));
-        Run("wait 1");
-        Assert.True(game.suoneria.isPlaying);
-        Ringing(game.lJacks, game.lSlots);
-        Ringing(game.rJacks, game.rSlots);
+        Assert.Equal("-,-,-,- npc '' player ''", Screen());
+        // The next call rings a second later, with the screen still clear until it is connected,
+        // and its dialogue goes on from the line after the stop.
+        Connect();
+        Assert.Equal("-,-,personaggio1,- npc '' player 'Switchboard. Who do you want, caller?'", Screen());
     }
 }
