@@ -97,18 +97,16 @@ public static class Player
         Vector3 target = cam.GetComponent<SmoothLookAt>().target.position;
         Vector3 look = cam.transform.rotation * Vector3.forward;
         Vector3 lookAt = cam.transform.position + look * ((target.z - cam.transform.position.z) / look.z);
-        string Light(MeshRenderer light, Transform at)
+        string Row(string label, Component[] parts) => label + ": " + string.Join("  ", parts.Select((part, id) =>
         {
-            Vector3 pixel = cam.WorldToScreenPoint(at.position);
-            return $"{light.material.name} ({pixel.x:F0},{pixel.y:F0})";
-        }
+            Vector3 pixel = cam.WorldToScreenPoint(part.transform.position);
+            return $"{id} {part.GetComponent<MeshRenderer>().material.name} ({pixel.x:F0},{pixel.y:F0})";
+        }));
         string Shown(Image image) => image.enabled && image.sprite ? image.sprite.name : "-";
         return $"time {Time.time:F2}s  ringtone {(game.suoneria.isPlaying ? "playing" : "off")}  "
             + $"camera target {target}  camera looks at {lookAt}\n"
-            + $"L slots: {string.Join("  ", game.lSlots.Select(s => s.id + " " + Light(s.slotSpiaRenderer, s.transform)))}\n"
-            + $"L jacks: {string.Join("  ", game.lJacks.Select(j => j.id + " " + Light(j.jackSpiaRenderer, j.transform)))}\n"
-            + $"R slots: {string.Join("  ", game.rSlots.Select(s => s.id + " " + Light(s.slotSpiaRenderer, s.transform)))}\n"
-            + $"R jacks: {string.Join("  ", game.rJacks.Select(j => j.id + " " + Light(j.jackSpiaRenderer, j.transform)))}\n"
+            + string.Join("\n", Row("L slots", game.lSlots), Row("L jacks", game.lJacks),
+                Row("R slots", game.rSlots), Row("R jacks", game.rJacks)) + "\n"
             + $"npc: \"{game.testoNpc.text}\"  player: \"{game.testoPlayer.text}\"\n"
             + $"portraits: left {Shown(game.leftSprite)}  right {Shown(game.rightSprite)}  "
             + $"main {Shown(game.mainSprite)}  mainR {Shown(game.mainSpriteR)}";
