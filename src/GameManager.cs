@@ -144,14 +144,14 @@ public class GameManager : MonoBehaviour
         // The cast applies to Time.time before the multiplication, so the seed moves only once per
         // whole second, e.g. 3.7 s gives 15000.
         Random.InitState((int)Time.time * 5000);
-        int rJ = Random.Range(0, lJacks.Length);
-        int rrJ = Random.Range(0, rJacks.Length);
-        int rS = Random.Range(0, lSlots.Length);
-        int rrS = Random.Range(0, rSlots.Length);
-        lJacks[rJ].RingJack(rS);
-        rJacks[rrJ].RingJack(rrS);
-        lSlots[rS].RingSlot();
-        rSlots[rrS].RingSlot();
+        int leftJack = Random.Range(0, lJacks.Length);
+        int rightJack = Random.Range(0, rJacks.Length);
+        int leftSlot = Random.Range(0, lSlots.Length);
+        int rightSlot = Random.Range(0, rSlots.Length);
+        lJacks[leftJack].RingJack(leftSlot);
+        rJacks[rightJack].RingJack(rightSlot);
+        lSlots[leftSlot].RingSlot();
+        rSlots[rightSlot].RingSlot();
     }
 
     /// <summary>
